@@ -105,6 +105,19 @@ namespace PrayerWidget
             return mousePos.X >= 0 && mousePos.Y >= 0
                    && mousePos.X <= element.ActualWidth && mousePos.Y <= element.ActualHeight;
         }
+
+        private static T? FindVisualChild<T>(DependencyObject parent) where T : DependencyObject
+        {
+            // Depth first: the first descendant of type T, or null when there is none.
+            for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(parent); i++)
+            {
+                var child = System.Windows.Media.VisualTreeHelper.GetChild(parent, i);
+                if (child is T found) return found;
+                var inner = FindVisualChild<T>(child);
+                if (inner != null) return inner;
+            }
+            return null;
+        }
         #endregion
 
         #region Data Loading

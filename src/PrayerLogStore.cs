@@ -293,7 +293,7 @@ namespace PrayerWidget
             var day = GetDay(date);
             day.Set(prayerKey, status);
             // نماز ثبت‌نشده در مسجد هم نیست.
-            if (status == PrayerStatus.None)
+            if (status == PrayerStatus.Unset)
                 day.SetMosque(prayerKey, false);
             // Empty days are removed at once, which also moves FirstRecordDate and so changes
             // AutoQada.
