@@ -14,7 +14,7 @@ namespace PrayerWidget
     /// </summary>
     public class PrayerTimesCalculator
     {
-        private class Method
+        internal class Method
         {
             public int Id, Asr, Mag; public string Name;
             public Method(int id, int asr, int mag, string name) { Id = id; Asr = asr; Mag = mag; Name = name; }
@@ -419,7 +419,7 @@ namespace PrayerWidget
         /// The Method values are: Id, the calculation method passed to PrayTime; Asr, the default
         /// Asr method; and Mag, which nothing in this class reads.
         /// </summary>
-        private static readonly Dictionary<string, Method> Methods = new Dictionary<string, Method>()
+        internal static readonly Dictionary<string, Method> Methods = new Dictionary<string, Method>()
         {
             {"karachi", new Method(1, 1, 8,  "دارالعلوم کراچی")},
             {"makkah",  new Method(4, 1, 8,  "مکه (ام\u200Cالقری)")},
