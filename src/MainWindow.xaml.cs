@@ -49,14 +49,14 @@ public partial class MainWindow : Window
         EventsText.Text = string.Join("\n", EventManager.GetEventsForDate(_shownDate));
 
         int method = (int)MethodCombo.SelectedValue, asr = (int)AsrCombo.SelectedValue;
-        _items = _calculator.GetPrayerTimesForDate(_shownDate, method, asr).Select(t => new PrayerItem
+        _items = _calculator.GetPrayerTimesForDate(_shownDate, method, asr)
+            .Select(t => new PrayerItem { Name = t.Key, Time = t.Value, Key = PrayerKeys.FromAdhan(t.Key) }).ToList();
+        foreach (var item in _items)
         {
-            Name = t.Key,
-            Time = t.Value,
-            Key = PrayerKeys.FromAdhan(t.Key),
-            CheckVisibility = PrayerKeys.FromAdhan(t.Key) == "" ? Visibility.Collapsed : Visibility.Visible,
-        }).ToList();
-        _items.ForEach(ShowLogged);
+            // Only the five prayers have a key, and only they are ticked.
+            item.CheckVisibility = item.Key == "" ? Visibility.Collapsed : Visibility.Visible;
+            ShowLogged(item);
+        }
         PrayerList.ItemsSource = _items;
         TomorrowFajrText.Text = "اذان صبح فردا: " + _calculator.GetTomorrowFajr(method, asr);
 

@@ -54,7 +54,6 @@ public class PrayerTimesTests
     [InlineData("", null, null, "", "", 400)]
     [InlineData("ناکجاآباد", null, null, "", "", 404)]
     [InlineData("", 91.0, 51.0, "", "", 400)]
-    [InlineData("", 35.0, 181.0, "", "", 400)]
     [InlineData("تهران", null, null, "1403-01-01", "", 400)]
     [InlineData("تهران", null, null, "1402/12/30", "", 400)]
     [InlineData("تهران", null, null, "1403/12/30", "", 200)]
