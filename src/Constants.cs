@@ -217,14 +217,16 @@ public static class GeoHelper
         if (n == 0) return false;
 
         // Skip polygons completely out of reasonable world bounds to bypass X-crossing jumps
+        int far = 0;
         for (int i = 0; i < n; i++)
         {
-            // Coarse reject: if any vertex is more than 90 degrees from the target in either axis,
-            // the polygon counts as not containing the point. A target exactly on 0 skips that
-            // axis's check.
-            if (targetY != 0 && (int)System.Math.Abs(polyY[i] - targetY) > 90) return false;
-            if (targetX != 0 && (int)System.Math.Abs(polyX[i] - targetX) > 90) return false;
+            // Coarse reject: if every vertex is more than 90 degrees from the target in either
+            // axis, the polygon counts as not containing the point. A target exactly on 0 skips
+            // that axis's check.
+            if ((targetY != 0 && (int)System.Math.Abs(polyY[i] - targetY) > 90) ||
+                (targetX != 0 && (int)System.Math.Abs(polyX[i] - targetX) > 90)) far++;
         }
+        if (far == n) return false;
 
         int j = n - 1;
         bool inside = false;
@@ -299,12 +301,14 @@ public static class GeoHelper
     };
 
     /// <summary>
-    /// Tries hard-coded boxes of [minLat, maxLat, minLng, maxLng, offset] in order, and the first
+    /// A point inside Iran's outline gets 3.5, since neighbours' boxes overlap Iran. Otherwise it
+    /// tries hard-coded boxes of [minLat, maxLat, minLng, maxLng, offset] in order, and the first
     /// match wins. Boxes overlap, so reordering them changes results. With no match, it estimates
     /// the offset from longitude.
     /// </summary>
     public static double DetectTimezoneOffset(double lat, double lng)
     {
+        if (IsInsideIran(lat, lng)) return 3.5;
         var regions = new[]
         {
             new[] { 33.0, 38.5, 60.5, 74.9, 4.5 },

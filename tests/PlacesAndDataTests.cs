@@ -25,6 +25,15 @@ public class PlacesAndDataTests
         Assert.Equal("", GeoHelper.DetectCountryCode(20.0, 62.0)); // Arabian Sea
     }
 
+    [Theory]
+    [InlineData(36.2605, 59.6168)] // Mashhad, in Turkmenistan's box
+    [InlineData(34.3142, 47.0650)] // Kermanshah, in Iraq's box
+    [InlineData(29.5918, 52.5837)] // Shiraz, in Saudi Arabia's box
+    public void IranianPlacesGetIransOffsetBeforeANeighboursBox(double lat, double lng)
+    {
+        Assert.Equal(3.5, GeoHelper.DetectTimezoneOffset(lat, lng));
+    }
+
     [Fact]
     public void OccasionsAreFoundOnTheirSolarAndLunarDays()
     {
