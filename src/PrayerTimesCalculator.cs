@@ -171,6 +171,7 @@ namespace PrayerWidget
                 httpCode = 500;
                 return null;
             }
+            using var cityDocScope = cityDoc;
 
             // نرمال‌سازی برای مقایسه (حروف عربی/فارسی، فاصله‌ها، کاراکترهای نامرئی)
             string normCity = Norm(city);
@@ -249,7 +250,7 @@ namespace PrayerWidget
 
             if (!string.IsNullOrWhiteSpace(datePersian))
             {
-                if (!Regex.IsMatch(datePersian.Trim(), @"^(\d{4})/(\d{2})/(\d{2})$"))
+                if (!Regex.IsMatch(datePersian.Trim(), @"^([0-9]{4})/([0-9]{2})/([0-9]{2})$"))
                 {
                     error = "تاریخ باید به صورت شمسی و با فرمت YYYY/MM/DD وارد شود.";
                     httpCode = 400;
@@ -333,7 +334,7 @@ namespace PrayerWidget
 
             // A city that was found, even one replaced by coordinates, always gets +3.5, since the
             // database is treated as Iranian.
-            if (city != "")
+            if (cityObj != null)
             {
                 tz = 3.5;
             }

@@ -42,6 +42,9 @@ public class PrayerTimesTests
         Assert.Equal(200, code);
         Assert.Equal(LatinKeys, byName!.Keys);
         Assert.Equal(byName, Query("", 36.2605, 59.6168, "1403/01/01", "tehran", "", out _));
+        // A name that is not found does not give Madrid's coordinates Iran's clock.
+        Assert.Equal(Query("", 40.4168, -3.7038, "1403/01/01", "tehran", "", out _),
+            Query("ناکجاآباد", 40.4168, -3.7038, "1403/01/01", "tehran", "", out _));
 
         // Arabic yeh and kaf find the Persian entries.
         Assert.Equal(Query("شیراز", null, null, "", "", "", out _), Query("شيراز", null, null, "", "", "", out code));
@@ -55,6 +58,7 @@ public class PrayerTimesTests
     [InlineData("ناکجاآباد", null, null, "", "", 404)]
     [InlineData("", 91.0, 51.0, "", "", 400)]
     [InlineData("تهران", null, null, "1403-01-01", "", 400)]
+    [InlineData("تهران", null, null, "۱۴۰۳/۰۱/۰۱", "", 400)]
     [InlineData("تهران", null, null, "1402/12/30", "", 400)]
     [InlineData("تهران", null, null, "1403/12/30", "", 200)]
     [InlineData("تهران", null, null, "1403/13/01", "", 400)]
