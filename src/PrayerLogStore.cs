@@ -203,8 +203,8 @@ namespace PrayerWidget
         {
             try
             {
-                // A missing, unreadable or corrupt file gives an empty log, and the next Save
-                // overwrites the bad file.
+                // A missing, unreadable or corrupt file gives an empty log. A bad file is first
+                // copied aside (below), so the next Save does not destroy its history.
                 if (File.Exists(_path))
                 {
                     string json = File.ReadAllText(_path);
@@ -228,6 +228,8 @@ namespace PrayerWidget
             catch
             {
                 // فایل خراب: شروع با فایل خالی
+                try { File.Copy(_path, _path + "." + DateTime.Now.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture) + ".bak"); }
+                catch { }
             }
             return new PrayerLogFile();
         }
@@ -383,6 +385,8 @@ namespace PrayerWidget
             // Days before the first record are left out of the totals, so a wide range does not
             // lower the percentage.
             if (from.Date < first.Value.Date) from = first.Value.Date; // فقط از روز اول برنامه
+            // Days after today are left out too, as they have had no chance to be prayed yet.
+            if (toInclusive.Date > DateTime.Today) toInclusive = DateTime.Today;
             if (toInclusive.Date < from.Date) return null;
             return (from.Date, toInclusive.Date);
         }
@@ -397,7 +401,8 @@ namespace PrayerWidget
             for (var d = range.Value.from; d <= range.Value.toInclusive; d = d.AddDays(1))
             {
                 var rec = FindDay(d);
-                // Every day in the range counts five opportunities, even days with no record.
+                // Every day in the range up to today counts five opportunities, even days with no
+                // record.
                 opportunities += 5;
                 performed     += rec?.PerformedCount ?? 0;
             }

@@ -7,7 +7,11 @@ public class PrayerLogStoreTests : IDisposable
     private readonly string _path = Path.Combine(Path.GetTempPath(), "prayer_log_" + Guid.NewGuid() + ".json");
     private static readonly DateTime Today = DateTime.Today;
 
-    public void Dispose() => File.Delete(_path);
+    public void Dispose()
+    {
+        foreach (var file in Directory.GetFiles(Path.GetTempPath(), Path.GetFileName(_path) + "*"))
+            File.Delete(file);
+    }
 
     private PrayerLogStore Store() => new(_path);
 
@@ -47,13 +51,17 @@ public class PrayerLogStoreTests : IDisposable
     }
 
     [Fact]
-    public void BrokenFileLoadsEmpty()
+    public void BrokenFileLoadsEmptyAndIsKeptAsideFromTheNextSave()
     {
-        File.WriteAllText(_path, "{ \"Days\": [ not json");
+        const string broken = "{ \"Days\": [ not json";
+        File.WriteAllText(_path, broken);
         var store = Store();
         Assert.Empty(store.Data.Days);
         Assert.Equal(0, store.TotalQada);
         Assert.All(PrayerKeys.All, k => Assert.Equal(0, store.Data.Qada[k]));
+
+        store.Save();
+        Assert.Contains(Directory.GetFiles(Path.GetTempPath(), Path.GetFileName(_path) + ".*.bak"), f => File.ReadAllText(f) == broken);
     }
 
     [Fact]
