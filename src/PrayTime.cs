@@ -248,8 +248,10 @@ namespace PrayerWidget
             int minutes = (int)Math.Floor((time - hours) * 60);
             string suffix = hours >= 12 ? " PM" : " AM";
 
-            // Only hours above 12 are reduced. 13 becomes 1, and 12 stays as 12 PM.
+            // Hours above 12 are reduced and hour 0 reads 12. 13 becomes 1, 12 stays as 12 PM,
+            // and 0 becomes 12 AM.
             if (hours > 12) hours -= 12;
+            if (hours == 0) hours = 12;
 
             return noSuffix
                 ? TwoDigits(hours) + ":" + TwoDigits(minutes)

@@ -19,6 +19,7 @@ namespace PrayerWidget
     {
         private double _goldPrice = 0;
         private double _silverPrice = 0;
+        private string? _ownerNameBeforeMessage;
 
         public ZakatView()
         {
@@ -135,9 +136,9 @@ namespace PrayerWidget
 
         private void Calculate_Click(object sender, RoutedEventArgs e)
         {
-            // A zero price means loading never stored a value. Without this guard nisab would be
-            // zero and any net amount, even zero, would count as due.
-            if (_goldPrice <= 0 || _silverPrice <= 0)
+            // A zero price of the chosen metal means loading never stored it. Without this guard
+            // nisab would be zero and any net amount, even zero, would count as due.
+            if (RbGold.IsChecked == true ? _goldPrice <= 0 : _silverPrice <= 0)
             {
                 MessageBox.Show("قیمت طلا و نقره دریافت نشده است.", "خطا", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
@@ -222,7 +223,8 @@ namespace PrayerWidget
         private void ShowTemporaryMessage(string message)
         {
             // نمایش پیام موقت
-            string originalText = TxtOwnerName.Text;
+            // A message shown while another is still up keeps the name from before the first.
+            string originalText = _ownerNameBeforeMessage ??= TxtOwnerName.Text;
             TxtOwnerName.Text = $"✅ {message}";
             TxtOwnerName.Foreground = Brushes.LightGreen;
 
@@ -230,6 +232,7 @@ namespace PrayerWidget
             timer.Tick += (s, args) =>
             {
                 TxtOwnerName.Text = originalText;
+                _ownerNameBeforeMessage = null;
                 // Restores the brush from the application-level TextSub resource, the same key the
                 // XAML binds dynamically.
                 TxtOwnerName.Foreground = (Brush)Application.Current.Resources["TextSub"];
