@@ -52,7 +52,7 @@ namespace PrayerWidget
         private int calcMethod;
         private int asrJuristic;
         private int dhuhrMinutes;
-        private int adjustHighLats = 1; // Middle of night
+        private int adjustHighLats = MidNight;
         private int timeFormat;
         private double lat, lng, timeZone, JDate;
         /// <summary>
@@ -146,7 +146,7 @@ namespace PrayerWidget
                 times[6] = times[5] + methodParams[calcMethod][4] / 60.0;
 
             // High-latitude adjustments
-            if (adjustHighLats != 0)
+            if (adjustHighLats != None)
                 times = AdjustHighLatTimes(times);
 
             return times;
@@ -182,9 +182,9 @@ namespace PrayerWidget
         private double NightPortion(double angle)
         {
             // AngleBased uses angle/60 of the night, e.g. 18° gives 0.3.
-            if (adjustHighLats == 3) return angle / 60.0;   // AngleBased
-            if (adjustHighLats == 1) return 0.5;            // MidNight
-            if (adjustHighLats == 2) return 1.0 / 7.0;      // OneSeventh
+            if (adjustHighLats == AngleBased) return angle / 60.0;
+            if (adjustHighLats == MidNight) return 0.5;
+            if (adjustHighLats == OneSeventh) return 1.0 / 7.0;
             return 0;
         }
 

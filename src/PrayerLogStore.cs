@@ -101,8 +101,8 @@ namespace PrayerWidget
                 case PrayerKeys.Asr:     return Asr;
                 case PrayerKeys.Maghrib: return Maghrib;
                 case PrayerKeys.Isha:    return Isha;
-                // An unknown key reads as 0, so it counts as missed in AutoQada.
-                default:                 return 0;
+                // An unknown key reads as Unset, so it counts as missed in AutoQada.
+                default:                 return (int)PrayerStatus.Unset;
             }
         }
 
@@ -124,8 +124,8 @@ namespace PrayerWidget
         /// هر پنج نماز به صورت انجام‌شده ثبت شده باشد.
         /// </summary>
         [JsonIgnore]
-        public bool IsComplete =>
-            Fajr == 1 && Dhuhr == 1 && Asr == 1 && Maghrib == 1 && Isha == 1;
+        public bool IsComplete => Fajr == (int)PrayerStatus.Done && Dhuhr == (int)PrayerStatus.Done
+            && Asr == (int)PrayerStatus.Done && Maghrib == (int)PrayerStatus.Done && Isha == (int)PrayerStatus.Done;
 
         [JsonIgnore]
         public int PerformedCount
@@ -133,16 +133,16 @@ namespace PrayerWidget
             get
             {
                 int[] arr = { Fajr, Dhuhr, Asr, Maghrib, Isha };
-                // Made-up prayers count as performed, but IsComplete requires all five to be 1, so
-                // a day with any qada breaks the streak.
-                return arr.Count(v => v == 1 || v == 2);
+                // Made-up prayers count as performed, but IsComplete requires all five to be Done,
+                // so a day with any qada breaks the streak.
+                return arr.Count(v => v == (int)PrayerStatus.Done || v == (int)PrayerStatus.AsQada);
             }
         }
 
         /// <summary>روزی که هیچ نمازی ثبت نشده باشد — در فایل نگه داشته نمی‌شود.</summary>
         [JsonIgnore]
-        public bool IsEmpty =>
-            Fajr == 0 && Dhuhr == 0 && Asr == 0 && Maghrib == 0 && Isha == 0;
+        public bool IsEmpty => Fajr == (int)PrayerStatus.Unset && Dhuhr == (int)PrayerStatus.Unset
+            && Asr == (int)PrayerStatus.Unset && Maghrib == (int)PrayerStatus.Unset && Isha == (int)PrayerStatus.Unset;
 
         /// <summary>
         /// آیا این نماز در مسجد خوانده شده؟
@@ -341,8 +341,8 @@ namespace PrayerWidget
             for (var d = firstDate.Value.Date; d < today; d = d.AddDays(1))
             {
                 var rec = FindDay(d);
-                int status = rec?.Get(prayerKey) ?? 0;
-                if (status != 1 && status != 2) // نه انجام‌شده و نه قضا
+                int status = rec?.Get(prayerKey) ?? (int)PrayerStatus.Unset;
+                if (status != (int)PrayerStatus.Done && status != (int)PrayerStatus.AsQada) // نه انجام‌شده و نه قضا
                     count++;
             }
             return count;

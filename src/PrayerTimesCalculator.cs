@@ -33,12 +33,12 @@ namespace PrayerWidget
             var target = cal.ToDateTime(cal.GetYear(tomorrow), cal.GetMonth(tomorrow), cal.GetDayOfMonth(tomorrow), 0, 0, 0, 0);
 
             double tz = ResolveTimezone(Latitude, Longitude);
-            // Time format 0 is what the splitting and parsing helpers below expect, since they
-            // read every time as "H:mm" text.
-            var pt = new PrayTime(0);
+            // Time24 is what the splitting and parsing helpers below expect, since they read every
+            // time as "H:mm" text.
+            var pt = new PrayTime(PrayTime.Jafari);
             pt.SetCalcMethod(calcMethod);
             pt.SetAsrMethod(asrMethod);
-            pt.SetTimeFormat(0);
+            pt.SetTimeFormat(PrayTime.Time24);
 
             // In the returned array, index 0 is read as Fajr, 1 sunrise, 2 Dhuhr, 3 Asr, 4 sunset,
             // 5 Maghrib and 6 Isha, going by the labels this class assigns.
@@ -63,10 +63,10 @@ namespace PrayerWidget
 
             double tz = ResolveTimezone(Latitude, Longitude);
 
-            var pt = new PrayTime(0);
+            var pt = new PrayTime(PrayTime.Jafari);
             pt.SetCalcMethod(calcMethod);
             pt.SetAsrMethod(asrMethod);
-            pt.SetTimeFormat(0);
+            pt.SetTimeFormat(PrayTime.Time24);
 
             // times
             string[] t = pt.GetDatePrayerTimes(baseDate.Year, baseDate.Month, baseDate.Day, Latitude, Longitude, tz);
@@ -313,8 +313,8 @@ namespace PrayerWidget
                 return null;
             }
 
-            var pt = new PrayTime(0);
-            pt.SetTimeFormat(0);
+            var pt = new PrayTime(PrayTime.Jafari);
+            pt.SetTimeFormat(PrayTime.Time24);
             pt.SetCalcMethod(Methods[methodKey].Id);
 
             // مذهب عصر
@@ -322,7 +322,7 @@ namespace PrayerWidget
             // An explicit hanafi (1) or shafii (0) overrides the method's default; any other value
             // quietly falls back to the default.
             if (asrParam == "hanafi" || asrParam == "shafii")
-                pt.SetAsrMethod(asrParam == "hanafi" ? 1 : 0);
+                pt.SetAsrMethod(asrParam == "hanafi" ? PrayTime.Hanafi : PrayTime.Shafii);
             else
                 pt.SetAsrMethod(Methods[methodKey].Asr);
 
@@ -422,13 +422,13 @@ namespace PrayerWidget
         /// </summary>
         internal static readonly Dictionary<string, Method> Methods = new Dictionary<string, Method>()
         {
-            {"karachi", new Method(1, 1, 8,  "دارالعلوم کراچی")},
-            {"makkah",  new Method(4, 1, 8,  "مکه (ام\u200Cالقری)")},
-            {"mwl",     new Method(3, 1, 8,  "جمعیت مسلمین جهان")},
-            {"egypt",   new Method(5, 1, 8,  "الازهر مصر")},
-            {"isna",    new Method(2, 1, 8,  "انجمن اسلامی آمریکای شمالی")},
-            {"jafari",  new Method(0, 1, 0,  "جعفری")},
-            {"tehran",  new Method(7, 1, 0,  "دانشگاه تهران")}
+            {"karachi", new Method(PrayTime.Karachi, PrayTime.Hanafi, 8, "دارالعلوم کراچی")},
+            {"makkah",  new Method(PrayTime.Makkah,  PrayTime.Hanafi, 8, "مکه (ام\u200Cالقری)")},
+            {"mwl",     new Method(PrayTime.MWL,     PrayTime.Hanafi, 8, "جمعیت مسلمین جهان")},
+            {"egypt",   new Method(PrayTime.Egypt,   PrayTime.Hanafi, 8, "الازهر مصر")},
+            {"isna",    new Method(PrayTime.ISNA,    PrayTime.Hanafi, 8, "انجمن اسلامی آمریکای شمالی")},
+            {"jafari",  new Method(PrayTime.Jafari,  PrayTime.Hanafi, 0, "جعفری")},
+            {"tehran",  new Method(PrayTime.Tehran,  PrayTime.Hanafi, 0, "دانشگاه تهران")}
         };
 
         // مطمئن‌تر از جستجوی رشته‌ای خام
