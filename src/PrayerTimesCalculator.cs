@@ -72,39 +72,39 @@ namespace PrayerWidget
             string[] t = pt.GetDatePrayerTimes(baseDate.Year, baseDate.Month, baseDate.Day, Latitude, Longitude, tz);
 
             // Fasting caution
-            string sobhKazeb = AddMin(t[0], -10);
+            string roozeh = AddMin(t[0], -10);
 
             // Nimeh Shab
             DateTime nextDate = baseDate.AddDays(1);
             // Midnight here is taken from sunset today to tNext[1], which is the next day's
-            // sunrise by the index order above, not its Fajr, despite the variable name.
+            // sunrise by the index order above, not its Fajr.
             string[] tNext = pt.GetDatePrayerTimes(nextDate.Year, nextDate.Month, nextDate.Day, Latitude, Longitude, tz);
 
             // The "-----" placeholder stays in place whenever either time fails to parse; IsTime
             // treats it as not a time, so it passes through FaNum unchanged.
             string nimehShab = "-----";
             string sunSet = t[4];
-            string fajrTomorrow = tNext[1];
+            string sunriseNext = tNext[1];
 
             DateTime? sunSetTime = MkTs(sunSet, baseDate.Year, baseDate.Month, baseDate.Day);
-            DateTime? fajrNextTime = MkTs(fajrTomorrow, nextDate.Year, nextDate.Month, nextDate.Day);
+            DateTime? sunriseNextTime = MkTs(sunriseNext, nextDate.Year, nextDate.Month, nextDate.Day);
 
             // The check that the next time is later than sunset keeps a negative span from ever
             // being halved.
-            if (sunSetTime.HasValue && fajrNextTime.HasValue && fajrNextTime.Value > sunSetTime.Value)
+            if (sunSetTime.HasValue && sunriseNextTime.HasValue && sunriseNextTime.Value > sunSetTime.Value)
             {
                 // The span is halved in whole seconds; for example, sunset 18:00 and next sunrise
                 // 06:00 gives 43200 s, so the midpoint lands at 00:00.
-                long secs = (long)((fajrNextTime.Value - sunSetTime.Value).TotalSeconds / 2.0);
+                long secs = (long)((sunriseNextTime.Value - sunSetTime.Value).TotalSeconds / 2.0);
                 DateTime mid = sunSetTime.Value.AddSeconds(secs);
                 nimehShab = mid.ToString("HH:mm", CultureInfo.InvariantCulture);
             }
 
             // Maghrib is read from t[5] rather than t[4] (sunset), so the two stay separate
             // entries; sunset itself is only used for the midnight calculation.
-            var result = new Dictionary<string, string>
+            return new Dictionary<string, string>
             {
-                {"احتیاط روزه", FaNum(sobhKazeb)},
+                {"احتیاط روزه", FaNum(roozeh)},
                 {"اذان صبح", FaNum(t[0])},
                 {"طلوع آفتاب", FaNum(t[1])},
                 {"اذان ظهر", FaNum(t[2])},
@@ -113,7 +113,6 @@ namespace PrayerWidget
                 {"اذان عشاء", FaNum(t[6])},
                 {"نیمه شب", FaNum(nimehShab)},
             };
-            return result;
         }
         /// <summary>
         /// محاسبه اوقات نماز برای یک شهر از دیتابیس یا برای مختصات داده‌شده،
@@ -344,11 +343,11 @@ namespace PrayerWidget
             }
             else
             {
-                string suspCc = GeoHelper.DetectCountryCode(lat, lng);
-                if (suspCc != "" && suspCc != "IR")
+                string cc = GeoHelper.DetectCountryCode(lat, lng);
+                if (cc != "" && cc != "IR")
                 {
-                    double? offCc = GeoHelper.GetTimezoneByCountry(suspCc);
-                    tz = offCc.HasValue ? offCc.Value : GeoHelper.DetectTimezoneOffset(lat, lng);
+                    double? off = GeoHelper.GetTimezoneByCountry(cc);
+                    tz = off.HasValue ? off.Value : GeoHelper.DetectTimezoneOffset(lat, lng);
                 }
                 else
                     tz = GeoHelper.DetectTimezoneOffset(lat, lng);
@@ -369,14 +368,14 @@ namespace PrayerWidget
 
             string nimehShab = "-----";
             string sunset = t[4];
-            string sobhKazebNext = tNext[1];
+            string sunriseNext = tNext[1];
 
             DateTime? sunsetTime = MkTs(sunset, y, m, d);
-            DateTime? nextSobhTime = MkTs(sobhKazebNext, nextDate.Year, nextDate.Month, nextDate.Day);
+            DateTime? sunriseNextTime = MkTs(sunriseNext, nextDate.Year, nextDate.Month, nextDate.Day);
 
-            if (sunsetTime.HasValue && nextSobhTime.HasValue && nextSobhTime.Value > sunsetTime.Value)
+            if (sunsetTime.HasValue && sunriseNextTime.HasValue && sunriseNextTime.Value > sunsetTime.Value)
             {
-                long secs = (long)((nextSobhTime.Value - sunsetTime.Value).TotalSeconds / 2.0);
+                long secs = (long)((sunriseNextTime.Value - sunsetTime.Value).TotalSeconds / 2.0);
                 DateTime middle = sunsetTime.Value.AddSeconds(secs);
                 nimehShab = middle.ToString("HH:mm", CultureInfo.InvariantCulture);
             }
@@ -537,8 +536,7 @@ namespace PrayerWidget
                 grem = grem % 365;
             }
 
-            int[] gdm;
-            gdm = new int[13] { 0, 31, 0, 31, 30, 31, 30, 31, 31, 30, 31, 30, 31 };
+            int[] gdm = new int[13] { 0, 31, 0, 31, 30, 31, 30, 31, 31, 30, 31, 30, 31 };
             gdm[2] = leap400 ? 29 : 28;
 
             gm = 1;
@@ -627,34 +625,33 @@ namespace PrayerWidget
             // 0; the result is then moved forward by 3 days.
             int dow = (int)ts.DayOfWeek; // 0=Sun..6=Sat
 
-            int requireLength;
+            int daysBack;
             switch (dow)
             {
                 case 0:
-                    requireLength = 1;
+                    daysBack = 1;
                     break;
                 case 1:
-                    requireLength = 2;
+                    daysBack = 2;
                     break;
                 case 2:
-                    requireLength = 3;
+                    daysBack = 3;
                     break;
                 case 3:
-                    requireLength = 4;
+                    daysBack = 4;
                     break;
                 case 4:
-                    requireLength = 5;
+                    daysBack = 5;
                     break;
                 case 5:
-                    requireLength = 6;
+                    daysBack = 6;
                     break;
                 default:
-                    requireLength = 0;
+                    daysBack = 0;
                     break;
             }
 
-            int diff = requireLength;
-            return ts.AddDays(-diff).AddDays(3);
+            return ts.AddDays(-daysBack).AddDays(3);
         }
 
         private static DateTime? MkTs(string hhmm, int y, int m, int d)
