@@ -14,7 +14,7 @@ public static class GeoHelper
     /// Holds the first ring of iran.geojson as [x, y] pairs in file order. Stays empty when the
     /// file is missing or unreadable, and IsInsideIran then answers false.
     /// </summary>
-    private static List<double[]>? _iranRing = new();
+    private static readonly List<double[]> _iranRing = new();
     
     // Country polygons caching
     private static List<CountryPolygon>? _countryPolygons = null;
@@ -75,7 +75,7 @@ public static class GeoHelper
                     // ring keeps whatever was added before that point.
                     double px = pt[0].GetDouble();
                     double py = pt[1].GetDouble();
-                    _iranRing!.Add(new double[] { px, py });
+                    _iranRing.Add(new double[] { px, py });
                 }
             }
         }
@@ -84,7 +84,7 @@ public static class GeoHelper
 
     public static bool IsInsideIran(double lat, double lng)
     {
-        if (_iranRing == null || _iranRing.Count == 0) return false;
+        if (_iranRing.Count == 0) return false;
         // Latitude is passed as the first argument and longitude as the second, matching
         // PointInRing's parameter order.
         return PointInRing(lat, lng, _iranRing);
@@ -120,7 +120,7 @@ public static class GeoHelper
     }
 
     // --- Country Detection (Ray Casting Polygon Algorithm) ---
-    private static List<CountryPolygon> CountriesArray()
+    private static List<CountryPolygon> CountryPolygons()
     {
         // Double-checked lazy load. The unlocked read gives a fast path once the list is built,
         // and the second check inside the lock stops two threads from parsing the file twice.
@@ -259,7 +259,7 @@ public static class GeoHelper
         {
             // The first matching polygon in file order wins, so overlapping shapes resolve by the
             // order in the data file.
-            foreach (var poly in CountriesArray())
+            foreach (var poly in CountryPolygons())
             {
                 // X is Longitude, Y is Latitude
                 if (PointInPolygon(lng, lat, poly.PolyX, poly.PolyY))
@@ -352,76 +352,5 @@ public static class GeoHelper
         // between -12 and 14. For example, lng 51.4 gives 3.43 hours, which becomes 3.5.
         double utcOffset = Math.Round(lng / 15.0 * 2) / 2;
         return Math.Max(-12, Math.Min(14, utcOffset));
-    }
-}
-
-public class HadithItem
-{
-    public int id { get; set; }
-    public string arabic { get; set; } = "";
-    public string persian { get; set; } = "";
-}
-
-public static class HadithManager
-{
-    /// <summary>
-    /// The property names on HadithItem are lowercase, and the case-insensitive options below let
-    /// JSON keys match them in any case.
-    /// </summary>
-    private static List<HadithItem> _allHadiths = new List<HadithItem>();
-    private static bool _loaded = false;
-
-    public static void Load()
-    {
-        // _loaded is set only after a successful parse. A missing file or a bad parse is retried
-        // on every call.
-        if (_loaded) return;
-        try
-        {
-            string path = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "Hadis.json");
-            if (!System.IO.File.Exists(path))
-            {
-                // Fallback directly under executable folder
-                string fallback = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Hadis.json");
-                if (System.IO.File.Exists(fallback))
-                    path = fallback;
-                else
-                    return;
-            }
-
-            string json = System.IO.File.ReadAllText(path);
-            if (string.IsNullOrWhiteSpace(json)) return;
-
-            var options = new System.Text.Json.JsonSerializerOptions
-            {
-                PropertyNameCaseInsensitive = true,
-                AllowTrailingCommas = true,
-                ReadCommentHandling = System.Text.Json.JsonCommentHandling.Skip
-            };
-            _allHadiths = System.Text.Json.JsonSerializer.Deserialize<List<HadithItem>>(json, options) ?? new List<HadithItem>();
-            _loaded = true;
-        }
-        catch
-        {
-            _allHadiths = new List<HadithItem>();
-        }
-    }
-
-    public static (HadithItem? current, HadithItem? next) GetTodayHadiths()
-    {
-        Load();
-        if (_allHadiths.Count == 0) return (null, null);
-
-        var now = DateTime.Now;
-        int dayIndex = now.DayOfYear;
-        int count = _allHadiths.Count;
-        
-        // Steps through the list by day of year. For example, day 1 with 10 items gives current 0
-        // and next 1. The index wraps, so the last item's next is item 0, and the sequence
-        // restarts each January.
-        int currentIndex = (dayIndex - 1) % count;
-        int nextIndex = (dayIndex) % count;
-        
-        return (_allHadiths[currentIndex], _allHadiths[nextIndex]);
     }
 }
