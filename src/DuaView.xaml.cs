@@ -135,15 +135,15 @@ namespace PrayerWidget
 
             string baseDir = AppDomain.CurrentDomain.BaseDirectory;
 
-            // Layer 1 — direct location (next to exe)
+            // Direct location (next to exe)
             string directPath = Path.Combine(baseDir, fileName);
             if (File.Exists(directPath)) return directPath;
 
-            // Layer 2 — Data/ subfolder (next to exe)
+            // Data/ subfolder (next to exe)
             string dataSubPath = Path.Combine(baseDir, "Data", fileName);
             if (File.Exists(dataSubPath)) return dataSubPath;
 
-            // Layer 3 — Walk up directory tree (covers dev builds)
+            // Walk up directory tree (covers dev builds)
             string? searchDir = baseDir;
             // Each level is checked for the file, then Data/, then PrayerWidget/Data/, and the
             // loop stops at the root when GetParent returns null. Levels one and two repeat the
@@ -289,9 +289,7 @@ namespace PrayerWidget
                     DuaTitleText.Text = selectedDua.title;
                     DuaArabicText.Text = selectedDua.arabic_text;
 
-                    string persianText = selectedDua.persian_text ?? "";
-                    persianText = persianText.Replace("(", "(").Replace(")", ")");
-                    DuaPersianText.Text = persianText;
+                    DuaPersianText.Text = selectedDua.persian_text ?? "";
 
                     TextContentScrollViewer.ScrollToTop();
                 }

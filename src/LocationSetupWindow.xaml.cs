@@ -149,9 +149,9 @@ public partial class LocationSetupWindow : Window
         {
             // The settings go under LocalApplicationData\PrayerWidget\location.json. Errors are
             // swallowed, so confirming still closes the window even if the file was not written.
-            string roamFolder = System.IO.Path.Combine(
+            string appFolder = System.IO.Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PrayerWidget");
-            string roamLocPath = System.IO.Path.Combine(roamFolder, "location.json");
+            string locationPath = System.IO.Path.Combine(appFolder, "location.json");
 
             var settings = new SavedLocation
             {
@@ -165,8 +165,8 @@ public partial class LocationSetupWindow : Window
                 IsTopmostEnabled = InitialTopmostCheckBox.IsChecked == true
             };
 
-            System.IO.Directory.CreateDirectory(roamFolder);
-            System.IO.File.WriteAllText(roamLocPath, JsonSerializer.Serialize(settings));
+            System.IO.Directory.CreateDirectory(appFolder);
+            System.IO.File.WriteAllText(locationPath, JsonSerializer.Serialize(settings));
         }
         catch { }
     }
